@@ -457,7 +457,7 @@ public abstract class PhoneOrientationAndScreenFile : PhoneOrientationAndScreen
                 break;
             case PlaybackState.Play:
                 _playbackState = PlaybackState.Pause;
-                _playbackImage.sprite = _playbackImages[(int)PlaybackState.Stop];
+                _playbackImage.sprite = _playbackImages[(int)PlaybackState.Pause];
                 _audioPlayer.Pause();
                 _paused = true;
                 break;
