@@ -157,7 +157,7 @@ public static class Player
         foreach (Component component in target.AllComponents())
         {
             Console.WriteLine("  " + component.GetType().Name);
-            for (Type type = component.GetType(); type != typeof(Component) && type != typeof(MonoBehaviour); type = type.BaseType)
+            for (Type type = component.GetType(); type != typeof(Component); type = type.BaseType)
             {
                 const BindingFlags flags = BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly;
                 foreach (PropertyInfo property in type.GetProperties(flags).Where(p => p.CanRead && p.GetIndexParameters().Length == 0 && Shown(p.PropertyType)))
