@@ -13,6 +13,8 @@ public static class Scenes
         PlayerLoop.RegisterScene("Main Menu", MainMenu);
         PlayerLoop.RegisterScene("Playback Annotate", () => Playback(typeof(PhoneOrientationAndScreenFileAnnotate), true));
         PlayerLoop.RegisterScene("Playback Analyst", () => Playback(typeof(PhoneOrientationAndScreenFileAnalyst), false));
+        PlayerLoop.RegisterScene("Compile Analyst Answers", () => Make("Compile Analyst Answers", null, typeof(CompileAnalystAnswers)));
+        PlayerLoop.RegisterScene("Compile Data Interpolated", () => Make("Compile Data Interpolated", null, typeof(CompileDataInterpolated)));
         PlayerLoop.RegisterPrefab("Prefabs/Emotion Area", () => Segment("Emotion Area", typeof(EmotionAreaDoubleSlider)));
         PlayerLoop.RegisterPrefab("Prefabs/Attention Area", () => Segment("Attention Area", typeof(AttentionAreaDoubleSlider)));
         PlayerLoop.RegisterPrefab("Prefabs/Trim Area", () => Segment("Trim Area", typeof(TrimAreaDoubleSlider)));

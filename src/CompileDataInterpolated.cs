@@ -49,8 +49,8 @@ public class CompileDataInterpolated : MonoBehaviour
     {
         _baseDir = (Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments) + kRecordDir);
         _dirs = Directory.GetDirectories(_baseDir);
-        // Only the merge runs here; the per-session tables are assumed to exist already.
-        WriteCombinedFiles();
+        // Writes each session's table first; the merge runs once they are all written.
+        StartCoroutine(WriteSessionFile());
     }
 
     /// <summary>
@@ -308,6 +308,7 @@ public class CompileDataInterpolated : MonoBehaviour
                             {
                                 // We found the min
                                 searchingIndexes.RemoveAt(k);
+                                k--;
                             }
                         }
 
@@ -321,13 +322,15 @@ public class CompileDataInterpolated : MonoBehaviour
                 time = timeStamps[timeRangeStart];
                 _csvWriter.WriteLine(CsvHeader());
                 // Only analyze between time range on the audio clip
-                for (int j = timeRangeStart; j < timeRangeEnd; j++)
+                for (int j = timeRangeStart; j < timeRangeEnd; )
                 {
-                    // Seek to the proper timestamp + sound length
-                    while (time > timeStamps[j])
+                    // Seek to the samples on either side of the output time; past the range it ends
+                    while (j < timeRangeEnd && time > timeStamps[j + 1])
                     {
                         j++;
                     }
+                    if (j == timeRangeEnd)
+                        break;
                     // Position of the output time between samples j and j+1; j+1 must exist. E.g.
                     // time 1.004 between 1.000 and 1.010 gives 0.4.
                     float fraction = (time - timeStamps[j]) / (timeStamps[j + 1] - timeStamps[j]);
@@ -381,6 +384,7 @@ public class CompileDataInterpolated : MonoBehaviour
                     _csvWriter.Close();
             }
         }
+        WriteCombinedFiles();
     }
 
     /// <summary>
