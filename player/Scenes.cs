@@ -11,6 +11,7 @@ public static class Scenes
     public static void Register()
     {
         PlayerLoop.RegisterScene("Main Menu", MainMenu);
+        PlayerLoop.RegisterScene("Record UDP", Record);
         PlayerLoop.RegisterScene("Playback Annotate", () => Playback(typeof(PhoneOrientationAndScreenFileAnnotate), true));
         PlayerLoop.RegisterScene("Playback Analyst", () => Playback(typeof(PhoneOrientationAndScreenFileAnalyst), false));
         PlayerLoop.RegisterScene("Compile Analyst Answers", () => Make("Compile Analyst Answers", null, typeof(CompileAnalystAnswers)));
@@ -32,6 +33,19 @@ public static class Scenes
         Ui("SessionLocation", canvas, 0f, 0f, 1f, 0.05f, typeof(Text));
         Phone("Rotating Phone", false, true);
         Phone("Pressure Phone", false, true);
+    }
+
+    private static void Record()
+    {
+        Make("Main Camera", null, typeof(AudioSource));
+        Phone("Rotating Phone", true, true, typeof(PhoneOrientationAndScreenUDP), typeof(UdpDataListener), typeof(UdpAudioListener), typeof(TcpConnection));
+        Phone("Picture Phone", true, false);
+        Phone("Pressure Phone", false, true);
+        Transform canvas = Canvas();
+        Button("Play", canvas, 0.45f, 0.45f, 0.55f, 0.5f);
+        Button("ReturnToMenu", canvas, 0.85f, 0.9f, 0.9f, 0.95f);
+        Button("QuitProgram", canvas, 0.9f, 0.9f, 0.95f, 0.95f);
+        Messages(canvas);
     }
 
     /// <summary>
@@ -76,6 +90,11 @@ public static class Scenes
         Transform files = Ui("FileSelection", canvas, 0.3f, 0.3f, 0.7f, 0.7f, typeof(FolderSelectMenu)).transform;
         Ui("Folders", files, 0.1f, 0.6f, 0.9f, 0.8f, typeof(Dropdown));
         Row(files, "Open", "Cancel");
+        Messages(canvas);
+    }
+
+    private static void Messages(Transform canvas)
+    {
         Transform ok = Ui("OKMessage", canvas, 0.3f, 0.3f, 0.7f, 0.7f, typeof(Image), typeof(OKMessageBox)).transform;
         Ui("Text", ok, 0.1f, 0.3f, 0.9f, 0.9f, typeof(Text));
         Row(ok, "OK");

@@ -221,6 +221,10 @@ public abstract class UdpListener : MonoBehaviour
                         gotNewDataset = true;
                     }
                 }
+                else
+                {
+                    _datagramSubIndex = -1;
+                }
             }
             else // if it's a single part datagram
             {

@@ -26,7 +26,17 @@ public sealed class PlayerProcess
 
     public int ExitCode { get; private set; }
 
+    private readonly StringBuilder _output = new StringBuilder();
+    private Process _process;
+
     public string Run(params string[] commands)
+    {
+        Start();
+        Send(commands);
+        return Finish();
+    }
+
+    public void Start()
     {
         var start = new ProcessStartInfo("mono", "\"" + Path.Combine(RepoRoot, "player", "bin", "Debug", "net48", "Player.exe") + "\"")
         {
@@ -36,21 +46,62 @@ public sealed class PlayerProcess
         };
         start.EnvironmentVariables["HOME"] = Home;
         start.EnvironmentVariables["MONO_IOMAP"] = "all";
-        var output = new StringBuilder();
-        using (Process process = Process.Start(start))
+        _process = Process.Start(start);
+        _process.OutputDataReceived += (sender, e) => { lock (_output) { _output.AppendLine(e.Data); } };
+        _process.BeginOutputReadLine();
+    }
+
+    public void Send(params string[] commands)
+    {
+        foreach (string command in commands)
         {
-            process.OutputDataReceived += (sender, e) => { lock (output) { output.AppendLine(e.Data); } };
-            process.BeginOutputReadLine();
-            foreach (string command in commands)
-            {
-                process.StandardInput.WriteLine(command);
-            }
-            process.StandardInput.Close();
-            Assert.True(process.WaitForExit(120000), "the player did not end");
-            process.WaitForExit();
-            ExitCode = process.ExitCode;
+            _process.StandardInput.WriteLine(command);
         }
-        return output.ToString();
+        _process.StandardInput.Flush();
+    }
+
+    /// <summary>
+    /// Waits until the player has printed the text.
+    /// </summary>
+    public void WaitFor(string text)
+    {
+        var clock = Stopwatch.StartNew();
+        while (!Output.Contains(text))
+        {
+            Assert.True(clock.Elapsed.TotalSeconds < 30, "the player never printed " + text + ":\n" + Output);
+            System.Threading.Thread.Sleep(50);
+        }
+    }
+
+    public string Output
+    {
+        get { lock (_output) { return _output.ToString(); } }
+    }
+
+    /// <summary>
+    /// Ends the input and waits for the player to end.
+    /// </summary>
+    public string Finish()
+    {
+        _process.StandardInput.Close();
+        Assert.True(_process.WaitForExit(120000), "the player did not end");
+        _process.WaitForExit();
+        ExitCode = _process.ExitCode;
+        _process.Dispose();
+        return Output;
+    }
+
+    /// <summary>
+    /// Runs the phone stand-in to its end.
+    /// </summary>
+    public static void Phone(params string[] args)
+    {
+        string exe = Path.Combine(RepoRoot, "stubs", "Phone", "bin", "Debug", "net48", "Phone.exe");
+        using (Process phone = Process.Start(new ProcessStartInfo("mono", "\"" + exe + "\" " + string.Join(" ", args.Select(a => "\"" + a + "\""))) { UseShellExecute = false }))
+        {
+            Assert.True(phone.WaitForExit(60000), "the phone did not end");
+            Assert.Equal(0, phone.ExitCode);
+        }
     }
 
     /// <summary>
