@@ -154,7 +154,7 @@ public static class Player
     private static void Show(string path, GameObject target)
     {
         Console.WriteLine($"{path}: active {target.activeInHierarchy} (self {target.activeSelf}), {target.transform.childCount} children");
-        foreach (Component component in target.AllComponents())
+        foreach (Component component in target.GetComponents<Component>())
         {
             Console.WriteLine("  " + component.GetType().Name);
             for (Type type = component.GetType(); type != typeof(Component); type = type.BaseType)

@@ -110,7 +110,7 @@ namespace UnityEngine
         public Component GetComponent(Type type) =>
             type.IsInstanceOfType(transform) ? transform : _components.FirstOrDefault(type.IsInstanceOfType);
 
-        public IEnumerable<Component> AllComponents() => new Component[] { transform }.Concat(_components);
+        public T[] GetComponents<T>() => new Component[] { transform }.Concat(_components).OfType<T>().ToArray();
 
         /// <summary>
         /// An active object by name, or by a path from a root object when the name holds '/'.
