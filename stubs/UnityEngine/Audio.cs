@@ -24,8 +24,6 @@ namespace UnityEngine
 
         public AudioClip clip { get => _clip; set { _clip = value; _time = 0f; _playingSince = -1f; } }
 
-        public bool isPlaying => _playingSince >= 0f && Elapsed() < (_clip?.length ?? 0f);
-
         public float time
         {
             get => Elapsed();
