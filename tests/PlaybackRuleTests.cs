@@ -51,7 +51,7 @@ public class PlaybackRuleTests
         Assert.Equal(new[] { "Excited,1", "Frustrated,4", "Frustrated,4", "Excited,1", "Other,0" }, rows.Select(r => string.Join(",", r.Split(',').Skip(1).Take(2))));
         Assert.All(rows, r => Assert.Equal("Other,0", string.Join(",", r.Split(',').Skip(3).Take(2))));
         Assert.Equal(new[] { "0.5", "1", "1.5", "2", "2.5" }, rows.Select(r => r.Split(',')[19]));
-        Assert.Equal(File.ReadAllLines(dir + "annotation.txt"), new[] { "E|1|0.05,0.55", "E|4|0.35,0.45", "A|2|0.95,1", "T|0|0.25,0.75" });
+        Assert.Equal(new[] { "E|1|0.05,0.55", "E|4|0.35,0.45", "A|2|0.95,1", "T|0|0.25,0.75" }, File.ReadAllLines(dir + "annotation.txt"));
     }
 
     [Fact]

@@ -32,12 +32,6 @@ namespace UnityEngine
 
         public static IEnumerable<GameObject> Roots => _roots.ToArray();
 
-        public static void SetScreen(int width, int height)
-        {
-            Screen.width = width;
-            Screen.height = height;
-        }
-
         public static void SetPointer(float x, float y, bool down)
         {
             Input.mousePosition = new Vector3(x, y, 0);
@@ -278,9 +272,9 @@ namespace UnityEngine
 
     public static class Screen
     {
-        public static int width { get; internal set; } = 1920;
+        public static int width => 1920;
 
-        public static int height { get; internal set; } = 1080;
+        public static int height => 1080;
     }
 
     public static class Debug
