@@ -79,8 +79,8 @@ public static class Scenes
 
         Transform annotation = Ui("Annotation Buttons", canvas, 0.05f, 0.05f, 0.35f, 0.2f).transform;
         Transform modeButtons = Ui("Mode Buttons", annotation, 0f, 0f, 1f, 1f).transform;
-        Transform emotion = Panel("Emotion Buttons", annotation, typeof(EmotionButtons), "Excited", "Relaxed", "Bored", "Frustrated");
-        Transform attention = Panel("Attention Buttons", annotation, typeof(AttentionButtons), "None", "Half", "Full");
+        Panel("Emotion Buttons", annotation, typeof(EmotionButtons), "Excited", "Relaxed", "Bored", "Frustrated");
+        Panel("Attention Buttons", annotation, typeof(AttentionButtons), "None", "Half", "Full");
         if (annotate)
         {
             Row(modeButtons, "New Emotion", "New Attention", "New Trim", "Edit", "Delete");
@@ -150,11 +150,9 @@ public static class Scenes
     /// <summary>
     /// A segment type's panel: its category buttons and Done.
     /// </summary>
-    private static Transform Panel(string name, Transform parent, Type buttons, params string[] categories)
+    private static void Panel(string name, Transform parent, Type buttons, params string[] categories)
     {
-        Transform panel = Ui(name, parent, 0f, 0f, 1f, 1f, buttons).transform;
-        Row(panel, categories.Concat(new[] { "Done" }).ToArray());
-        return panel;
+        Row(Ui(name, parent, 0f, 0f, 1f, 1f, buttons).transform, categories.Concat(new[] { "Done" }).ToArray());
     }
 
     private static Transform Canvas(params Type[] components) =>

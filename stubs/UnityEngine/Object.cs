@@ -174,7 +174,6 @@ namespace UnityEngine
     {
         internal readonly List<Transform> _children = new List<Transform>();
         private Transform _parent;
-        private Quaternion _localRotation = Quaternion.identity;
 
         public Transform parent { get => _parent; set => SetParent(value); }
 
@@ -184,12 +183,12 @@ namespace UnityEngine
 
         public Vector3 localScale { get; set; } = Vector3.one;
 
-        public Quaternion localRotation { get => _localRotation; set => _localRotation = value; }
+        public Quaternion localRotation { get; set; } = Quaternion.identity;
 
         public Quaternion rotation
         {
-            get => _parent == null ? _localRotation : _parent.rotation * _localRotation;
-            set => _localRotation = _parent == null ? value : Quaternion.Inverse(_parent.rotation) * value;
+            get => _parent == null ? localRotation : _parent.rotation * localRotation;
+            set => localRotation = _parent == null ? value : Quaternion.Inverse(_parent.rotation) * value;
         }
 
         public void SetParent(Transform parent)
