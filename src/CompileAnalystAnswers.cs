@@ -121,6 +121,7 @@ public class CompileAnalystAnswers : MonoBehaviour
 
                         analystDataAcc.Add(dataAcc);
                     }
+                    _csvReader.Close();
                 }
                 allAnalystDataAcc.Add(analystDataAcc);
             }

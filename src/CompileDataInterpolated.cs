@@ -247,12 +247,12 @@ public class CompileDataInterpolated : MonoBehaviour
                 {
                     // Fractions become seconds through the audio length. BinarySearch returns the
                     // complement of the insertion point when there is no exact match, so this
-                    // undoes that; an exact hit gives a negative value, clamped to 0.
+                    // undoes that; an exact hit gives a negative value, turned back into its index.
                     int startIndex = -Array.BinarySearch(timeStamps, emotionRanges[j].x * fileLength) - 1;
                     // Clamp to a valid sample index.
-                    startIndex = startIndex < 0 ? 0 : startIndex < timeStamps.Length ? startIndex : timeStamps.Length - 1;
+                    startIndex = startIndex < 0 ? -startIndex - 1 : startIndex < timeStamps.Length ? startIndex : timeStamps.Length - 1;
                     int endIndex = -Array.BinarySearch(timeStamps, emotionRanges[j].y * fileLength) - 1;
-                    endIndex = endIndex < 0 ? 0 : endIndex < timeStamps.Length ? endIndex : timeStamps.Length - 1;
+                    endIndex = endIndex < 0 ? -endIndex - 1 : endIndex < timeStamps.Length ? endIndex : timeStamps.Length - 1;
                     int category = emotionCategories[j];
                     for (int k = startIndex; k <= endIndex; k++)
                     {
@@ -264,9 +264,9 @@ public class CompileDataInterpolated : MonoBehaviour
                 for (int j = 0; j < attentionCategories.Count; j++)
                 {
                     int startIndex = -Array.BinarySearch(timeStamps, attentionRanges[j].x * fileLength) - 1;
-                    startIndex = startIndex < 0 ? 0 : startIndex < timeStamps.Length ? startIndex : timeStamps.Length - 1;
+                    startIndex = startIndex < 0 ? -startIndex - 1 : startIndex < timeStamps.Length ? startIndex : timeStamps.Length - 1;
                     int endIndex = -Array.BinarySearch(timeStamps, attentionRanges[j].y * fileLength) - 1;
-                    endIndex = endIndex < 0 ? 0 : endIndex < timeStamps.Length ? endIndex : timeStamps.Length - 1;
+                    endIndex = endIndex < 0 ? -endIndex - 1 : endIndex < timeStamps.Length ? endIndex : timeStamps.Length - 1;
                     int category = attentionCategories[j];
                     for (int k = startIndex; k <= endIndex; k++)
                     {
@@ -349,7 +349,7 @@ public class CompileDataInterpolated : MonoBehaviour
                     line += euler.x + "," + euler.y + "," + euler.z + ",";
 
                     // Quat difference with first value being 0s
-                    if (j == 0)
+                    if (time == timeStamps[timeRangeStart])
                         line += "0,0,0,1,0,0,0";
                     else
                     {
@@ -456,6 +456,7 @@ public class CompileDataInterpolated : MonoBehaviour
                         }
 
                     }
+                    _csvReader.Close();
 
                     // Iterate over the file
                     try

@@ -121,6 +121,7 @@ public abstract class PhoneOrientationAndScreenFile : PhoneOrientationAndScreen
     protected virtual void LoadPlaybackFiles(string folder)
     {
         _fileDir = folder;
+        _everythingLoaded = false;
         try
         {
             _csvReader = new StreamReader(_fileDir + kFileNameData);
@@ -200,11 +201,11 @@ public abstract class PhoneOrientationAndScreenFile : PhoneOrientationAndScreen
                     // Array.BinarySearch returns the complement of the insertion point for a
                     // missing value, so negating and subtracting 1 gives the first frame later
                     // than the time. An exact hit returns a positive index, which turns negative
-                    // here and is clamped to 0.
+                    // here and is turned back into that index.
                     int left = -System.Array.BinarySearch(_timeStamps, _clipLength * segments[j][i].ScaledLeft) - 1;
-                    left = left < 0 ? 0 : left < _timeStamps.Length ? left : _timeStamps.Length - 1;
+                    left = left < 0 ? -left - 1 : left < _timeStamps.Length ? left : _timeStamps.Length - 1;
                     int right = -System.Array.BinarySearch(_timeStamps, _clipLength * segments[j][i].ScaledRight) - 1;
-                    right = right < 0 ? 0 : right < _timeStamps.Length ? right : _timeStamps.Length - 1;
+                    right = right < 0 ? -right - 1 : right < _timeStamps.Length ? right : _timeStamps.Length - 1;
                     int segType = segments[j][i].Category;
                     string segName = segments[j][i].CategoryName();
                     // Later segments in the same list overwrite earlier ones where they overlap,
@@ -217,9 +218,9 @@ public abstract class PhoneOrientationAndScreenFile : PhoneOrientationAndScreen
                 }
             }
             int trimLeft = -System.Array.BinarySearch(_timeStamps, _clipLength * trim.ScaledLeft) - 1;
-            trimLeft = trimLeft < 0 ? 0 : trimLeft < _timeStamps.Length ? trimLeft : _timeStamps.Length - 1;
+            trimLeft = trimLeft < 0 ? -trimLeft - 1 : trimLeft < _timeStamps.Length ? trimLeft : _timeStamps.Length - 1;
             int trimRight = -System.Array.BinarySearch(_timeStamps, _clipLength * trim.ScaledRight) - 1;
-            trimRight = trimRight < 0 ? 0 : trimRight < _timeStamps.Length ? trimRight : _timeStamps.Length - 1;
+            trimRight = trimRight < 0 ? -trimRight - 1 : trimRight < _timeStamps.Length ? trimRight : _timeStamps.Length - 1;
 
             // get minimum pressures over all frames
             float[] minPressures = new float[98];
@@ -368,7 +369,7 @@ public abstract class PhoneOrientationAndScreenFile : PhoneOrientationAndScreen
                     Pressures = _pressures[_frame];
                 }
                 _timeVisuals.value = _currentTime / _clipLength;
-                _timeText.text = _clipLengthString;
+                _timeText.text = SecondsToFormattedString(_currentTime) + " / " + _clipLengthString;
             }
             yield return null;
         }
@@ -388,9 +389,9 @@ public abstract class PhoneOrientationAndScreenFile : PhoneOrientationAndScreen
         _timeVisuals.value = value;
         _playbackStartTime = Time.time - (_clipLength * value);
         _frame = -Array.BinarySearch(_timeStamps, _clipLength * value) - 1;
-        _frame = _frame < 0 ? 0 : _frame < _timeStamps.Length ? _frame : _timeStamps.Length - 1;
+        _frame = _frame < 0 ? -_frame - 1 : _frame < _timeStamps.Length ? _frame : _timeStamps.Length - 1;
         _audioPlayer.time = _clipLength * value;
-        _timeText.text = _clipLengthString;
+        _timeText.text = SecondsToFormattedString(_clipLength * value) + " / " + _clipLengthString;
         Rotation = _rots[_frame];
         if (_imgPaths != null)
         {
@@ -499,9 +500,10 @@ public abstract class PhoneOrientationAndScreenFile : PhoneOrientationAndScreen
         _changeFile.gameObject.SetActive(false);
         _audioPlayer.Stop();
         _playbackState = PlaybackState.Stop;
-        // Pushes the start time far into the past so any running playback loop sees its end time
-        // as passed.
+        // Pushes the start time far into the past and unpauses, so any running playback loop sees
+        // its end time as passed.
         _playbackStartTime = -9999f;
+        _paused = false;
     }
 
     public void CloseChangeFile(string folder)

@@ -171,7 +171,7 @@ public class PhoneOrientationAndScreenFileAnalyst : PhoneOrientationAndScreenFil
             _currentSegment = selected;
             EditSegment();
         }
-        else if (_currentSegment.GetType().Equals(typeof(EmotionAreaDoubleSlider)))
+        else if (_currentSegment != null && _currentSegment.GetType().Equals(typeof(EmotionAreaDoubleSlider)))
         {
             _emotionButtons.gameObject.SetActive(false);
         }

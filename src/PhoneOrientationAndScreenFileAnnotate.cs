@@ -97,11 +97,13 @@ public class PhoneOrientationAndScreenFileAnnotate : PhoneOrientationAndScreenFi
             }
             DoubleSlider segment = _trimButtons.Segments[0];
             _csvWriter.WriteLine("T|" + segment.Category + "|" + segment.ScaledLeft + "," + segment.ScaledRight);
+            _unsavedChanges = false;
         }
         catch (Exception x)
         {
             Debug.Log(x);
             Debug.Log("Failed to save annotation file");
+            _okMessage.Message = "Failed to save annotation file";
         }
         finally
         {
@@ -110,7 +112,6 @@ public class PhoneOrientationAndScreenFileAnnotate : PhoneOrientationAndScreenFi
 
         // Runs even if writing the segment file failed above.
         SaveTimestampAnnotated(_fileDir + kFileNameTimestampAnnotated, new List<DoubleSlider>[] { _emotionButtons.Segments, _attentionButtons.Segments }, _trimButtons.Segments[0]);
-        _unsavedChanges = false;
     }
 
     protected override void OnClipSelected(DoubleSlider selected, bool left)
@@ -149,9 +150,13 @@ public class PhoneOrientationAndScreenFileAnnotate : PhoneOrientationAndScreenFi
         {
             _emotionButtons.DeleteSegment(_currentSegment);
         }
-        else
+        else if (_currentSegment.GetType().Equals(typeof(AttentionAreaDoubleSlider)))
         {
             _attentionButtons.DeleteSegment(_currentSegment);
+        }
+        else
+        {
+            _trimButtons.DeleteSegment(_currentSegment);
         }
     }
 

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Net;
 using System.Net.Sockets;
@@ -43,7 +44,7 @@ public abstract class UdpListener : MonoBehaviour
 
     protected long _startTime;
 
-    Queue<List<byte[]>> _bytesQueue = new Queue<List<byte[]>>();
+    ConcurrentQueue<List<byte[]>> _bytesQueue = new ConcurrentQueue<List<byte[]>>();
     bool _isRecording;
 
     bool _stop;
@@ -66,6 +67,7 @@ public abstract class UdpListener : MonoBehaviour
 
     void OnDestroy()
     {
+        _stop = true;
         if (_client != null)
         {
             _client.Close();
@@ -92,19 +94,20 @@ public abstract class UdpListener : MonoBehaviour
         // _stop is set, so queued datasets are still saved.
         Loom.RunAsync(() =>
         {
+            List<byte[]> data;
             while (!_stop)
             {
-                if(_bytesQueue.Count > 0)
+                if(_bytesQueue.TryDequeue(out data))
                 {
-                    SaveOneDataSet(_bytesQueue.Dequeue());
+                    SaveOneDataSet(data);
                     _readyToGetFrame = true;
                 }
             }
 
             // make sure all data has been saved
-            while(_bytesQueue.Count > 0)
+            while(_bytesQueue.TryDequeue(out data))
             {
-                SaveOneDataSet(_bytesQueue.Dequeue());
+                SaveOneDataSet(data);
             }
         });
 
@@ -125,11 +128,13 @@ public abstract class UdpListener : MonoBehaviour
             if ((!_stop))
             {
                 List<byte[]> x = new List<byte[]>();
-                for (int i = 0; i < _latestBytes.Count; i++)
+                // The callback replaces the list rather than changing it, so this one stays whole.
+                List<byte[]> latestBytes = _latestBytes;
+                for (int i = 0; i < latestBytes.Count; i++)
                 {
                     // Passes copies, so later changes the callback makes to _latestBytes do not
                     // reach the subclass.
-                    x.Add((byte[])_latestBytes[i].Clone());
+                    x.Add((byte[])latestBytes[i].Clone());
                 }
                 UnitySafeDataUsage(x);
                 _readyToGetFrame = false; // so we dont recheck and rewrite the file
@@ -199,24 +204,16 @@ public abstract class UdpListener : MonoBehaviour
                     // With a total of 3, the dataset completes after indexes 0, 1 and 2.
                     if ( _datagramSubIndex + 1 == _datagramSubTotal ) // if we have now got all fragments
                     {
-                        // A smaller field count rebuilds the list, a larger one appends, and an
-                        // equal one replaces entries in place.
-                        if ( _latestBytes.Count > datagramData.Count )
-                        {
-                            _latestBytes = new List<byte[]>();
-                        }
+                        // Each dataset gets a new list, so a queued one or one being copied is
+                        // never changed afterwards.
+                        List<byte[]> latestBytes = new List<byte[]>();
 
                         for ( int i = 0; i < datagramData.Count; i++ )
                         {
-                            if ( _latestBytes.Count < datagramData.Count )
-                            {
-                                _latestBytes.Add( _bytesCombined[i].ToArray() );
-                            }
-                            else
-                            {
-                                _latestBytes[i] = _bytesCombined[i].ToArray();
-                            }
+                            latestBytes.Add( _bytesCombined[i].ToArray() );
                         }
+
+                        _latestBytes = latestBytes;
 
                         gotNewDataset = true;
                     }

@@ -112,6 +112,20 @@ public class PlaybackRuleTests
     }
 
     [Fact]
+    public void FailedSaveIsReportedAndStillAsksBeforeLeaving()
+    {
+        string dir = Sessions.Write(Sessions.Temp());
+        Directory.CreateDirectory(dir + "annotation.txt");
+        Load(dir);
+        Sessions.Click("Canvas/Annotation Buttons/Mode Buttons/New Emotion");
+        Sessions.Click("Canvas/Annotation Buttons/Emotion Buttons/Done");
+        Sessions.Click("Canvas/Save");
+        Assert.Equal("Failed to save annotation file", Player.Find("Canvas/OKMessage/Text").GetComponent<Text>().text);
+        Sessions.Click("Canvas/ReturnToMenu");
+        Assert.True(Player.Find("Canvas/YesNoMessage").activeSelf);
+    }
+
+    [Fact]
     public void SecondsAreFormattedWithHoursOnlyWhenThereAreAny()
     {
         var playback = Sessions.Open<PhoneOrientationAndScreenFileAnnotate>("Playback Annotate");
