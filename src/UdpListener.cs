@@ -132,8 +132,8 @@ public abstract class UdpListener : MonoBehaviour
                 List<byte[]> latestBytes = _latestBytes;
                 for (int i = 0; i < latestBytes.Count; i++)
                 {
-                    // Passes copies, so later changes the callback makes to _latestBytes do not
-                    // reach the subclass.
+                    // Passes copies, so the subclass shares no arrays with the dataset queued for
+                    // the saver.
                     x.Add((byte[])latestBytes[i].Clone());
                 }
                 UnitySafeDataUsage(x);
