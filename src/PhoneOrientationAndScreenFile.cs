@@ -136,7 +136,7 @@ public abstract class PhoneOrientationAndScreenFile : PhoneOrientationAndScreen
                 if (row.Length == 5)
                 {
                     string[] pressureStrings = row[4].Split(',');
-                    if (pressureStrings.Length == 98)
+                    if (pressureStrings.Length == kNumPressures)
                     {
                         timeStamps.Add(float.Parse(row[1]));
                         // Only the last path segment of the recorded image path is kept and
@@ -147,8 +147,8 @@ public abstract class PhoneOrientationAndScreenFile : PhoneOrientationAndScreen
                         string[] quaternionStrings = row[3].Split(',');
                         rots.Add(new Quaternion(float.Parse(quaternionStrings[0]), float.Parse(quaternionStrings[1]),
                             float.Parse(quaternionStrings[2]), float.Parse(quaternionStrings[3])));
-                        float[] pressure = new float[98];
-                        for (int i = 0; i < 98; ++i)
+                        float[] pressure = new float[kNumPressures];
+                        for (int i = 0; i < kNumPressures; ++i)
                         {
                             pressure[i] = float.Parse(pressureStrings[i]);
                         }
@@ -223,11 +223,11 @@ public abstract class PhoneOrientationAndScreenFile : PhoneOrientationAndScreen
             trimRight = trimRight < 0 ? -trimRight - 1 : trimRight < _timeStamps.Length ? trimRight : _timeStamps.Length - 1;
 
             // get minimum pressures over all frames
-            float[] minPressures = new float[98];
+            float[] minPressures = new float[kNumPressures];
             // Indices whose minimum has already reached 0 are dropped from further scanning, and
             // the scan stops once every index is at 0.
             List<int> keepChecking = new List<int>();
-            for (int i = 0; i < 98; ++i)
+            for (int i = 0; i < kNumPressures; ++i)
             {
                 // Starting value acts as "no reading yet"; readings above it would never lower the
                 // minimum.
@@ -294,7 +294,7 @@ public abstract class PhoneOrientationAndScreenFile : PhoneOrientationAndScreen
                 {
                     writeLine += "0,0,0,1,0,0,0";
                 }
-                for (int j = 0; j < 98; ++j)
+                for (int j = 0; j < kNumPressures; ++j)
                 {
                     writeLine += "," + (_pressures[i][j] - minPressures[j]);
                 }

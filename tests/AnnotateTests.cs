@@ -11,7 +11,7 @@ public class AnnotateTests
     /// <summary>
     /// Pressures less their minimum, as the session writes them: |f - 2| / 2 on every plate.
     /// </summary>
-    private static string Pressures(int frame) => string.Concat(Enumerable.Repeat("," + Sessions.Number(Math.Abs(frame - 2) / 2f), 98));
+    private static string Pressures(int frame) => string.Concat(Enumerable.Repeat("," + Sessions.Number(Math.Abs(frame - 2) / 2f), PhoneOrientationAndScreen.kNumPressures));
 
     [Fact]
     public void AnnotatorMarksSegmentsSavesBothFilesAndGetsThemBack()

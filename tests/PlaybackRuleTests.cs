@@ -31,7 +31,7 @@ public class PlaybackRuleTests
         Assert.False(Player.Find("Canvas/OKMessage").activeSelf);
 
         string bad = Sessions.Write(Sessions.Temp(), 1);
-        File.WriteAllText(bad + "csv.txt", "0|zero|||" + string.Join(",", Enumerable.Repeat("1", 98)));
+        File.WriteAllText(bad + "csv.txt", "0|zero|||" + string.Join(",", Enumerable.Repeat("1", PhoneOrientationAndScreen.kNumPressures)));
         playback.CloseChangeFile(bad);
         Assert.True(Player.Find("Canvas/OKMessage").activeSelf);
         Assert.Equal("Failed to load playback...", Player.Find("Canvas/OKMessage/Text").GetComponent<Text>().text);

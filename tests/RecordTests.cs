@@ -8,7 +8,7 @@ using Xunit;
 
 public class RecordTests : IDisposable
 {
-    private static readonly string kPressures = string.Join(",", Enumerable.Range(0, 98).Select(i => Sessions.Number(i / 4f)));
+    private static readonly string kPressures = string.Join(",", Enumerable.Range(0, PhoneOrientationAndScreen.kNumPressures).Select(i => Sessions.Number(i / 4f)));
 
     [Fact]
     public void PhoneSessionIsRecordedStoppedByThePhoneAndOpensForAnnotation()
@@ -88,7 +88,7 @@ public class RecordTests : IDisposable
     [Fact]
     public void FragmentsInOrderAreAssembledFromBigEndianFields()
     {
-        byte[] pressures = Floats(Enumerable.Range(0, 98).Select(i => i / 4f).ToArray());
+        byte[] pressures = Floats(Enumerable.Range(0, PhoneOrientationAndScreen.kNumPressures).Select(i => i / 4f).ToArray());
         byte[] picture = Sessions.Png(120, 60);
         string[] rows = Receive(out string dir,
             Fragment(258, 3, 0, Floats(0.5f, -0.25f), pressures.Take(200).ToArray(), new byte[0], picture.Take(10).ToArray()),
@@ -105,7 +105,7 @@ public class RecordTests : IDisposable
     [Fact]
     public void BrokenDatasetsAreDroppedAndTheNextOneStillArrives()
     {
-        byte[] pressures = Floats(new float[98]);
+        byte[] pressures = Floats(new float[PhoneOrientationAndScreen.kNumPressures]);
         byte[] Whole(float w) => Fragment(0, 1, 0, Floats(0, 0, 0, w), pressures, Sessions.BigEndian(1), new byte[0]);
         byte[] Part(int id, int index, float w) => Fragment(id, 3, index, Floats(w), pressures, Sessions.BigEndian(1), new byte[0]);
         string[] rows = Receive(out _,

@@ -19,7 +19,7 @@ public static class Sessions
         Directory.CreateDirectory(folder);
         var rows = Enumerable.Range(0, frames).Select(f =>
             $"{f}|{f / 10f}|{(f % 3 == 0 ? $"D:/phone/{f}.jpg" : "")}|{(f == 5 ? "0,1,0,0" : "0,0,0,1")}|" +
-            string.Join(",", Enumerable.Range(0, 98).Select(i => i + Math.Abs(f - 2) / 2f)));
+            string.Join(",", Enumerable.Range(0, PhoneOrientationAndScreen.kNumPressures).Select(i => i + Math.Abs(f - 2) / 2f)));
         File.WriteAllLines(folder + "/csv.txt", rows);
         for (int f = 0; f < frames; f += 3)
         {
